@@ -1,5 +1,3 @@
-using System.Linq;
-using System.Xml.Linq;
 using GeneralClass;
 using Xunit;
 
@@ -7,11 +5,6 @@ namespace Tests
 {
     public class MasterDataTests
     {
-        private static string[] Values(string reply, string element)
-        {
-            return XDocument.Parse(reply).Descendants(element).Select(e => e.Value).ToArray();
-        }
-
         [Fact]
         public void StartAndConnectAreLogged()
         {
@@ -32,11 +25,11 @@ namespace Tests
         public void ProductPagesEndWithEof()
         {
             string all = Server.Send("PRODUCT");
-            Assert.Equal(new[] { "1", "2", "3" }, Values(all, "PDCODE"));
-            Assert.Equal("Soap 100g", Values(all, "PDNAME")[0]);
-            Assert.Equal("40", Values(all, "SALERATE")[0]);
-            Assert.Equal(new[] { "EOF" }, Values(all, "End"));
-            Assert.Equal(new[] { "2", "3" }, Values(Server.Send("PRODUCT:<PDCODE>1</PDCODE>"), "PDCODE"));
+            Assert.Equal(new[] { "1", "2", "3" }, Server.Values(all, "PDCODE"));
+            Assert.Equal("Soap 100g", Server.Values(all, "PDNAME")[0]);
+            Assert.Equal("40", Server.Values(all, "SALERATE")[0]);
+            Assert.Equal(new[] { "EOF" }, Server.Values(all, "End"));
+            Assert.Equal(new[] { "2", "3" }, Server.Values(Server.Send("PRODUCT:<PDCODE>1</PDCODE>"), "PDCODE"));
             Assert.Equal("<NewDataSet><Product><End>EOF</End></Product></NewDataSet>", Server.Send("PRODUCT:<PDCODE>3</PDCODE>"));
         }
 
@@ -50,25 +43,25 @@ namespace Tests
         public void CustomerLeavesOutDefaultersAndFiltersByPrefix()
         {
             string all = Server.Send("CUSTOMER");
-            Assert.Contains("ABC Traders", Values(all, "CUNAME"));
-            Assert.Equal("Pune", Values(all, "CUSTATION")[0]);
-            Assert.DoesNotContain("Bad Payer", Values(all, "CUNAME"));
-            Assert.Equal(new[] { "ABC Traders", "ABX Stores" }, Values(Server.Send("CUSTOMER:<PREFIX>ab</PREFIX>"), "CUNAME"));
+            Assert.Contains("ABC Traders", Server.Values(all, "CUNAME"));
+            Assert.Equal("Pune", Server.Values(all, "CUSTATION")[0]);
+            Assert.DoesNotContain("Bad Payer", Server.Values(all, "CUNAME"));
+            Assert.Equal(new[] { "ABC Traders", "ABX Stores" }, Server.Values(Server.Send("CUSTOMER:<PREFIX>ab</PREFIX>"), "CUNAME"));
             Assert.Equal("<NewDataSet><Customer><End>EOF</End></Customer></NewDataSet>", Server.Send("CUSTOMER:<PREFIX>zz</PREFIX>"));
         }
 
         [Fact]
         public void ReferByListsCustomerReferBysWithStatusC()
         {
-            Assert.Equal(new[] { "RAVI", "MEENA" }, Values(Server.Send("REFERBY"), "ReferBy"));
+            Assert.Equal(new[] { "RAVI", "MEENA" }, Server.Values(Server.Send("REFERBY"), "ReferBy"));
         }
 
         [Fact]
         public void CompanyListsBranchesWithAPort()
         {
             string reply = Server.Send("COMPANY");
-            Assert.Equal(new[] { "HO" }, Values(reply, "SSCOALIAS"));
-            Assert.Equal(new[] { "81" }, Values(reply, "SSPORT"));
+            Assert.Equal(new[] { "HO" }, Server.Values(reply, "SSCOALIAS"));
+            Assert.Equal(new[] { "81" }, Server.Values(reply, "SSPORT"));
         }
     }
 }

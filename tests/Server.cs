@@ -7,6 +7,7 @@ using System.Net.WebSockets;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
+using System.Xml.Linq;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -62,6 +63,12 @@ namespace Tests
                 client.CloseAsync(WebSocketCloseStatus.NormalClosure, "", CancellationToken.None).Wait();
                 return Encoding.UTF8.GetString(reply.ToArray());
             }
+        }
+
+        // The values of the reply's XML elements of that name.
+        public static string[] Values(string reply, string element)
+        {
+            return XDocument.Parse(reply).Descendants(element).Select(e => e.Value).ToArray();
         }
 
         // Waits until the window's log holds the text.
