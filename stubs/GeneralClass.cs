@@ -41,10 +41,10 @@ namespace GeneralClass
             return Rows(table).FirstOrDefault(r => SwilConvert.ToString(r[column]) == SwilConvert.ToString(value));
         }
 
-        // The column of the row whose PKID is id, "" when there is none.
+        // The column of the row whose key (the first column) is id, "" when there is none.
         internal static string Name(string table, object id, string column)
         {
-            DataRow row = Find(table, "PKID", id);
+            DataRow row = Find(table, Data.Tables[table].Columns[0].ColumnName, id);
             return row == null ? "" : SwilConvert.ToString(row[column]);
         }
 
