@@ -28,7 +28,7 @@ namespace WebSocketServer
         /// </summary>
         private void InitializeComponent()
         {
-            this.txtWebsocketMsgLog = new System.Windows.Forms.TextBox();
+            this.txtWebsocketMsgLog = new LogTextBox();
             this.SuspendLayout();
             // 
             // txtWebsocketMsgLog
@@ -58,6 +58,6 @@ namespace WebSocketServer
 
         #endregion
 
-        public System.Windows.Forms.TextBox txtWebsocketMsgLog;
+        public LogTextBox txtWebsocketMsgLog;
     }
 }

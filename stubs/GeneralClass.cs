@@ -55,9 +55,9 @@ namespace GeneralClass
             return ds;
         }
 
-        internal static DataTable Scalar(object value)
+        internal static DataTable Scalar(object value, string name = "Result")
         {
-            DataTable result = new DataTable("Result");
+            DataTable result = new DataTable(name);
             result.Columns.Add("Value", value.GetType());
             result.Rows.Add(value);
             return result;

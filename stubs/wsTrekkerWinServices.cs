@@ -136,8 +136,8 @@ namespace wsTrekkerWinServices
                 new XElement("EntryDate", SwilConvert.ToDateTime(r["EntryDate"]).ToString("yyyy-MM-dd")),
                 new XElement("Party", Database.Name("Customer", r["FKPartyID"], "Party")),
                 new XElement("NetAmt", r["NetAmt"])));
-            return Database.Set(Database.Scalar(summary.ToString(SaveOptions.DisableFormatting)),
-                Database.Scalar(string.Concat(detail.Select(d => d.ToString(SaveOptions.DisableFormatting)))));
+            return Database.Set(Database.Scalar(summary.ToString(SaveOptions.DisableFormatting), "Summary"),
+                Database.Scalar(string.Concat(detail.Select(d => d.ToString(SaveOptions.DisableFormatting))), "Detail"));
         }
     }
 
