@@ -97,12 +97,12 @@ namespace Tests
         [Fact]
         public void RcptSavesAReceiptAgainstAnInvoice()
         {
-            string saved = Tran("RCPT", 4, 2, "<Detail><FKInvID>2</FKInvID><Amount>50</Amount></Detail>");
+            string saved = Tran("RCPT", 4, 4, "<Detail><FKInvID>4</FKInvID><Amount>50</Amount></Detail>");
             Assert.StartsWith("RCPT Saved Successfully, Entry No : R", saved);
             Assert.EndsWith("Net Amount : 50", saved);
             DataRow receipt = Database.Rows("Transaction").Last();
             Assert.Equal("RCPT", receipt["TranAlias"]);
-            Assert.Contains(Database.Rows("Detail"), r => r["FKMasterID"].Equals(receipt["PKInvID"]) && r["FKInvID"].Equals(2L));
+            Assert.Contains(Database.Rows("Detail"), r => r["FKMasterID"].Equals(receipt["PKInvID"]) && r["FKInvID"].Equals(4L));
         }
     }
 }
