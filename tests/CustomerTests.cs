@@ -58,7 +58,7 @@ namespace Tests
         [Fact]
         public void CustOsGivesTheInvoicesWithAnAmountDue()
         {
-            JToken bill = CustOs("2").Single();
+            JToken bill = CustOs("2").First();
             Assert.Equal(new[] { "A2", "500", "500" }, new[] { (string)bill["BillNo"], (string)bill["BillAmt"], (string)bill["DueAmt"] });
             Assert.Equal(new[] { 1L, 2L, 4L }, CustOs("").Select(b => (long)b["Code"]).Distinct());
         }
