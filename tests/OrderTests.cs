@@ -50,6 +50,9 @@ namespace Tests
             JToken invoice = Invoices("RAVI").Last();
             Assert.Equal("330.4", (string)invoice["NetAmt"]);
             Assert.Equal(new[] { "Soap 100g", "Tea 250g" }, invoice["Product"].Select(p => (string)p["Product"]));
+            string loaded = Server.Send("SINVGET:<NewDataSet><Series>A</Series><EntryNo>" + ((string)invoice["InvoiceNo"]).Substring(1)
+                + "</EntryNo><TranAlias>SINV</TranAlias><EntryDate>" + invoice["EntryDate"] + "</EntryDate></NewDataSet>");
+            Assert.Equal(new[] { "Soap 100g", "Tea 250g" }, Server.Values(loaded, "Product"));
             Assert.Equal("True", Convert("6", 1, false));
             Assert.True(Server.Logged("Error in Convert Order to Invoice !! \r\nNo pending order of this customer to convert"));
         }
