@@ -1,4 +1,4 @@
-// Stand-ins for the product's report engine (wsTrekkerWinServices.Reports.Report) and its print
+// Stand-in for the product's report engine (Report) and its print
 // renderer (BaseForms.PrintData), which print an entry as plain text lines.
 using System;
 using System.Collections.Generic;

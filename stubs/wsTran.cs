@@ -1,4 +1,4 @@
-// Stand-in for the product's transaction service (wsTrekkerWinServices.wsTran): prices, saves and
+// Stand-in for the product's transaction service (wsTran): prices, saves and
 // loads entries in the tables Transaction and Detail of Database.xml.
 using System;
 using System.Data;

@@ -1,4 +1,4 @@
-// Stand-in for the product's services (wsTrekkerWinServices) other than wsTran: login, series,
+// Stand-in for the product's services other than wsTran: login, series,
 // reports, customers, receipts, receivables, sales orders and the app's locations, over the tables
 // of Database.xml.
 using System;
