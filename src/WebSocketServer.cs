@@ -27,8 +27,8 @@ namespace WebSocketServer
         private string LastCustomerCode;
         private String salesPerson = "";
         private string userName;
-        private static long UserId;
-        private static long FKReferByID;
+        private long UserId;
+        private long FKReferByID;
         private frmWebSocket objfrmwebsocket;
         private Fleck.WebSocketServer server;
 
@@ -38,8 +38,6 @@ namespace WebSocketServer
 
         public WebSocketServer(string Host, int Port)
         {
-            string xmlData = "";
-            string MethodName = "";
             try
             {
                 if (Port == 0)
@@ -53,6 +51,8 @@ namespace WebSocketServer
                 objfrmwebsocket.Show();
                 server.Start(socket =>
                 {
+                    // Each connection keeps its own login and paging: the fields that Login and the paging jobs set.
+                    WebSocketServer session = (WebSocketServer)MemberwiseClone();
                     socket.OnError = ex =>
                     {
                         socket.Close();
@@ -60,7 +60,7 @@ namespace WebSocketServer
                     socket.OnOpen = () =>
                     {
                         objfrmwebsocket.txtWebsocketMsgLog.BeginInvoke(new InvokeDelegate(InvokeOpenMethod));
-                        Counter = 0;
+                        session.Counter = 0;
                         allsockets.Add(socket);
                     };
                     socket.OnClose = () =>
@@ -70,6 +70,8 @@ namespace WebSocketServer
                     };
                     socket.OnMessage = message =>
                     {
+                        string xmlData = "";
+                        string MethodName = "";
                         if (message.Contains(':'))
                         {
                             MethodName = message.Substring(0, message.IndexOf(':'));
@@ -78,7 +80,11 @@ namespace WebSocketServer
                         {
                             MethodName = message;
                         }
-                        if (message.Contains("Action"))
+                        if (session.UserId <= 0 && !new[] { "USER", "COMPANY", "LOGOUT" }.Contains(MethodName.ToUpper()))
+                        {
+                            xmlData = "Please Login First";
+                        }
+                        else if (message.Contains("<Action>"))
                         {
                             xmlData = GetReport(message);
                         }
@@ -87,10 +93,10 @@ namespace WebSocketServer
                             switch (MethodName.ToUpper())
                             {
                                 case "PRODUCT":
-                                    xmlData = GetProductXML(message);
+                                    xmlData = session.GetProductXML(message);
                                     break;
                                 case "CUSTOMER": 
-                                    xmlData = GetCustomerXML(message);
+                                    xmlData = session.GetCustomerXML(message);
                                     break;
                                 case "REFERBY":
                                     xmlData = GetReferByXML(message);
@@ -102,16 +108,16 @@ namespace WebSocketServer
                                     xmlData = GetProdNetAmt(message);
                                     break;
                                 case "USER":
-                                    xmlData = Login(message);
+                                    xmlData = session.Login(message);
                                     break;
                                 case "CUSTCOUNT":
-                                    xmlData = GetCustomerCount(message);
+                                    xmlData = session.GetCustomerCount(message);
                                     break;
                                 case "PRODCOUNT":
-                                    xmlData = GetProductCount(message);
+                                    xmlData = session.GetProductCount(message);
                                     break;
                                 case "LOGOUT":
-                                    xmlData = LogOut(message);
+                                    xmlData = session.LogOut(message);
                                     break;
                                 case "TRAN":
                                     xmlData = Save(message);
@@ -142,7 +148,7 @@ namespace WebSocketServer
                                     xmlData = GetInvoiceList(message);
                                     break;
                                 case "INVOICESAVE":
-                                    xmlData = Convert.ToString(InvoiceSave(message));
+                                    xmlData = Convert.ToString(session.InvoiceSave(message));
                                     break;
                                 case "ORDERDETAIL":
                                     xmlData = Convert.ToString(GetOrderDetail(message));
@@ -347,7 +353,8 @@ namespace WebSocketServer
                     }
                     catch (Exception exep)
                     {
-                        MessageBox.Show(exep.Message);
+                        UserId = 0;
+                        xml = exep.Message;
                     }
                 }
                 else if (UserId == -3)
@@ -637,7 +644,8 @@ namespace WebSocketServer
                 {
                     xmlData = dsLoad.GetXml(); 
                     int startIndex = xmlData.LastIndexOf("</Customer>");
-                    xmlData = xmlData.Insert(startIndex, "<End>EOF</End>");
+                    // A page of defaulters alone has no Customer to end.
+                    xmlData = startIndex < 0 ? "<NewDataSet><Customer><End>EOF</End></Customer></NewDataSet>" : xmlData.Insert(startIndex, "<End>EOF</End>");
 
                     Counter = 0;
                 }
@@ -859,7 +867,7 @@ namespace WebSocketServer
             }
             catch (Exception ex)
             {
-                MessageBox.Show(ex.Message);
+                xmlData = ex.Message;
             }
             return xmlData;
         }
@@ -1068,7 +1076,7 @@ namespace WebSocketServer
                     reqString = message.Substring(message.IndexOf('<'));
                 }
                 StringReader theReader = new StringReader(reqString);
-                dsSave.ReadXml(theReader);
+                dsSave.ReadXml(XmlReader.Create(theReader), XmlReadMode.InferSchema);
 
                 if (dsSave.Tables[0].Columns.Contains("TranAlias"))
                 {
@@ -1102,7 +1110,8 @@ namespace WebSocketServer
             }
             catch (Exception excep)
             {
-                MessageBox.Show(excep.Message + "\r\n" + excep.StackTrace + "\r\n" + msg);
+                msg = (msg + "\r\n" + excep.Message).Trim();
+                objfrmwebsocket.txtWebsocketMsgLog.AppendText(msg + "\r\n" + excep.StackTrace);
             }
             return msg; 
         }
@@ -1122,7 +1131,7 @@ namespace WebSocketServer
                 reqString = message.Substring(message.IndexOf('<'));
             }
             StringReader theReader = new StringReader(reqString);
-            dsSave.ReadXml(theReader);
+            dsSave.ReadXml(XmlReader.Create(theReader), XmlReadMode.InferSchema);
 
             if (dsSave.Tables[0].Columns.Contains("TranAlias"))
             {
@@ -1273,6 +1282,7 @@ namespace WebSocketServer
             {
                 wsLogin objLogin = new wsLogin();
                 objLogin.wsUpdateLoginApp(appName, strMac);
+                UserId = 0;
                 xmlData = "LogOut Successfully";
             }
 
@@ -1509,7 +1519,7 @@ namespace WebSocketServer
             dsI.Tables[0].Rows[RowI]["SrNo"] = RowI+1;
             dsI.Tables[0].Rows[RowI]["Image"] = Image;
             dsI.Tables[0].Rows[RowI]["ModeForm"] = 1;
-            issave = WsTranII.wsSalesInvHomeDelivery(Convert.ToInt64(FKSeriesID), UserID, tran, Remarks, 'E', dsI.Tables[0], Convert.ToInt16(pkInvID),Series,InvNumber, CstmName);
+            issave = WsTranII.wsSalesInvHomeDelivery(Convert.ToInt64(FKSeriesID), UserID, tran, Remarks, 'E', dsI.Tables[0], Convert.ToInt64(pkInvID),Series,InvNumber, CstmName);
             return "PkInvID:"+ pkInvID + ",IsSave:" + issave;
         } 
         public string GetOrderDetail(string message)
@@ -1598,7 +1608,7 @@ namespace WebSocketServer
                 this.objfrmwebsocket.txtWebsocketMsgLog.AppendText(strmsg);
                 this.objfrmwebsocket.txtWebsocketMsgLog.ScrollToCaret();
             }
-            return true;
+            return string.IsNullOrEmpty(errorMsg);
         }
 
         private string GetSalesInv(string message)
@@ -1767,6 +1777,8 @@ namespace WebSocketServer
             }
             drParty.FKUserID = General.objSystemDef.UserID;
 
+            // The fields are read from the start, wherever CUCODE stands.
+            reader = new XmlTextReader(new StringReader(xmlData));
             while (reader.Read())
             {
                 if (reader.IsStartElement())
@@ -1906,7 +1918,7 @@ namespace WebSocketServer
                 {
                     StringReader theReader = new StringReader(message.Substring(message.IndexOf('<')));
                     DataSet dsLocationAdd = new DataSet();
-                    dsLocationAdd.ReadXml(theReader);
+                    dsLocationAdd.ReadXml(XmlReader.Create(theReader), XmlReadMode.InferSchema);
                     wsLog objLog = new wsLog();
                     objLog.wsSetAppLocData(dsLocationAdd);
                 }

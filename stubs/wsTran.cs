@@ -4,6 +4,7 @@ using System;
 using System.Data;
 using System.IO;
 using System.Linq;
+using System.Xml;
 using GeneralClass;
 using SwilDataControls;
 using SystemClass;
@@ -90,7 +91,7 @@ namespace wsTrekkerWinServices
         public string wsSetData(string xml, string alias, ref decimal netAmt, ref long entryNo, ref long id, ref long seriesId)
         {
             DataSet entry = new DataSet();
-            entry.ReadXml(new StringReader(xml));
+            entry.ReadXml(XmlReader.Create(new StringReader(xml)), XmlReadMode.InferSchema);
             DataRow tran = entry.Tables["Transaction"].Rows[0];
             long partyId = SwilConvert.ToInt64(Field(tran, "FKPartyID"));
             long entrySeriesId = SwilConvert.ToInt64(Field(tran, "FKSeriesID"));

@@ -56,6 +56,7 @@ namespace Tests
             Assert.Equal(new[] { "84" }, Server.Values(ProdAdd(2, 1, 1, 0), "GrossAmt"));
             Assert.Equal(new[] { "8.4" }, Server.Values(ProdAdd(2, 2, 1, 0), "GrossAmt"));
             Assert.Equal("", ProdAdd(0, 1, 0, 0));
+            Assert.StartsWith("Unexpected end of file", Server.Send("PRODADD:<NewDataSet><PDCODE>1"));
         }
 
         [Fact]

@@ -33,6 +33,8 @@ namespace Tests
             string listed = Server.Send("CUSTOMER:<PREFIX>Zeta</PREFIX>");
             Assert.Equal(new[] { "Mumbai" }, Server.Values(listed, "CUSTATION"));
             Assert.Equal(new[] { "True" }, Server.Values(listed, "CUCOM"));
+            Assert.StartsWith("Customer Action Sports Saved Successfully", CustAdd(0, "Action Sports", "Pune"));
+            Assert.StartsWith("Customer Late Code Saved Successfully", Server.Send("CUSTADD:<NewDataSet><Customer><CUNAME>Late Code</CUNAME><CUCODE>0</CUCODE></Customer></NewDataSet>"));
         }
 
         [Fact]

@@ -33,11 +33,6 @@ namespace Tests
             return Server.Values(Server.Send(message), "Series");
         }
 
-        private static string Login(string user, string password)
-        {
-            return Server.Send("USER:<NewDataSet><USER>" + user + "</USER><PWD>" + password + "</PWD><SALESPERSON></SALESPERSON><APPNAME>SalesApp</APPNAME><MAC>AA:01</MAC></NewDataSet>");
-        }
-
         [Fact]
         public void SeriesListsBillSeriesOrEveryAlias()
         {
@@ -48,9 +43,11 @@ namespace Tests
         [Fact]
         public void SeriesOfAUserWhoIsNoAdminAreThoseOfTheUsersLocations()
         {
-            Login("sales", "s123");
-            Assert.Equal(new[] { "A", "R", "SO" }, Series("SERIES"));
-            Login("admin", "admin");
+            using (Client client = new Client())
+            {
+                Server.LogIn(client, "sales", "s123", "");
+                Assert.Equal(new[] { "A", "R", "SO" }, Server.Values(client.Send("SERIES"), "Series"));
+            }
             Assert.Equal(6, Series("SERIES").Length);
         }
 
@@ -91,6 +88,7 @@ namespace Tests
             Assert.Equal("No Item to Save", Tran("SINV", 1, 1, ""));
             Assert.Equal("Invalid Series", Tran("SINV", 3, 1, Line(1, 1)));
             Assert.Equal("Invalid Product", Tran("SINV", 1, 1, Line(1, 1) + Line(99, 1)));
+            Assert.StartsWith("Unexpected end of file", Server.Send("TRAN:<NewDataSet><Transaction>"));
             Assert.Equal(entries, Database.Data.Tables["Transaction"].Rows.Count);
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using GeneralClass;
 using SystemClass;
 using Xunit;
@@ -7,10 +8,9 @@ namespace Tests
 {
     public class LoginTests
     {
-        public static string User(string user, string password, string salesPerson, string mac)
+        private static string User(string user, string password, string salesPerson, string mac)
         {
-            return Server.Send("USER:<NewDataSet><USER>" + user + "</USER><PWD>" + password + "</PWD><SALESPERSON>" + salesPerson
-                + "</SALESPERSON><APPNAME>SalesApp</APPNAME><MAC>" + mac + "</MAC></NewDataSet>");
+            return Server.Exchange(Server.LoginMessage(user, password, salesPerson, mac))[0];
         }
 
         private static string Report(int action, string id)
@@ -18,9 +18,11 @@ namespace Tests
             return Server.Send("<Report><Action>" + action + "</Action><FromDate>2015-06-01</FromDate><ToDate>2015-06-30</ToDate><ID>" + id + "</ID></Report>");
         }
 
+        private const string LogOutMessage = "LOGOUT:<NewDataSet><APPNAME>SalesApp</APPNAME><MAC>AA:01</MAC></NewDataSet>";
+
         private static string LogOut()
         {
-            return Server.Send("LOGOUT:<NewDataSet><APPNAME>SalesApp</APPNAME><MAC>AA:01</MAC></NewDataSet>");
+            return Server.Exchange(LogOutMessage)[0];
         }
 
         private static object LoggedIn(string mac)
@@ -71,6 +73,37 @@ namespace Tests
             Assert.Equal(true, LoggedIn("AA:01"));
             Assert.Equal("LogOut Successfully", LogOut());
             Assert.Equal(false, LoggedIn("AA:01"));
+        }
+
+        [Fact]
+        public void JobsWaitForALoginOnTheConnection()
+        {
+            string[] replies = Server.Exchange("PRODCOUNT", "COMPANY", Server.LoginMessage("admin", "admin", "", "AA:01"), "PRODCOUNT");
+            Assert.Equal("Please Login First", replies[0]);
+            Assert.Equal(new[] { "HO" }, Server.Values(replies[1], "SSCOALIAS"));
+            Assert.Equal(new[] { "Login not allowed, Number of Registered users Exceed", "Please Login First" }, replies.Skip(2));
+            using (Client client = new Client())
+            {
+                Server.LogIn(client, "admin", "admin", "");
+                Assert.StartsWith("<ProdCount>", client.Send("PRODCOUNT"));
+                Assert.Equal("", client.Send("NOSUCH"));
+                client.Send(LogOutMessage);
+                Assert.Equal("Please Login First", client.Send("PRODCOUNT"));
+            }
+        }
+
+        [Fact]
+        public void EachConnectionKeepsItsOwnLogin()
+        {
+            long ravi = GlobalConnection.ReferById("RAVI");
+            using (Client salesPerson = new Client())
+            using (Client admin = new Client())
+            {
+                Server.LogIn(salesPerson, "sales", "s123", "ravi");
+                Server.LogIn(admin, "admin", "admin", "");
+                Assert.Equal("<CustCount>" + Database.Rows("Customer").Count(r => r["FKReferByID"].Equals(ravi)) + "</CustCount>", salesPerson.Send("CUSTCOUNT"));
+                Assert.Equal("<CustCount>" + Database.Data.Tables["Customer"].Rows.Count + "</CustCount>", admin.Send("CUSTCOUNT"));
+            }
         }
 
         [Fact]

@@ -48,6 +48,7 @@ namespace Tests
             Assert.DoesNotContain("Bad Payer", Server.Values(all, "CUNAME"));
             Assert.Equal(new[] { "ABC Traders", "ABX Stores" }, Server.Values(Server.Send("CUSTOMER:<PREFIX>ab</PREFIX>"), "CUNAME"));
             Assert.Equal("<NewDataSet><Customer><End>EOF</End></Customer></NewDataSet>", Server.Send("CUSTOMER:<PREFIX>zz</PREFIX>"));
+            Assert.Equal("<NewDataSet><Customer><End>EOF</End></Customer></NewDataSet>", Server.Send("CUSTOMER:<PREFIX>Bad</PREFIX>"));
         }
 
         [Fact]

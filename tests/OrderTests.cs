@@ -53,7 +53,7 @@ namespace Tests
             string loaded = Server.Send("SINVGET:<NewDataSet><Series>A</Series><EntryNo>" + ((string)invoice["InvoiceNo"]).Substring(1)
                 + "</EntryNo><TranAlias>SINV</TranAlias><EntryDate>" + invoice["EntryDate"] + "</EntryDate></NewDataSet>");
             Assert.Equal(new[] { "Soap 100g", "Tea 250g" }, Server.Values(loaded, "Product"));
-            Assert.Equal("True", Convert("6", 1, false));
+            Assert.Equal("False", Convert("6", 1, false));
             Assert.True(Server.Logged("Error in Convert Order to Invoice !! \r\nNo pending order of this customer to convert"));
         }
 
@@ -88,6 +88,9 @@ namespace Tests
             Assert.Equal("At the doorRecName:RajRecAmt:250", Database.Find("Transaction", "PKInvID", 4)["Remarks"]);
             Assert.Contains(Database.Rows("ImageDtl"), r => r["FKID"].Equals(4L) && (string)r["Image"] == "aGk=");
             Assert.Equal("PkInvID:99,IsSave:False", InvoiceSave(99, "A99"));
+            int entryNo = EntryTests.EntryNo(EntryTests.Tran("SINV", 1, 2, EntryTests.Line(1, 1)));
+            Database.Rows("Transaction").Last()["PKInvID"] = 40000L;
+            Assert.Equal("PkInvID:40000,IsSave:True", InvoiceSave(40000, "A" + entryNo));
         }
 
         [Fact]

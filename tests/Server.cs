@@ -6,8 +6,10 @@ using System.Net.Sockets;
 using System.Net.WebSockets;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using System.Xml.Linq;
+using SystemClass;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -15,7 +17,7 @@ using Xunit;
 namespace Tests
 {
     // The real WebSocketServer, started once on 127.0.0.1 and a free port with its window on a
-    // thread of its own, and a client that sends it one text message a connection.
+    // thread of its own, and clients that send it text messages.
     public static class Server
     {
         public static readonly int Port;
@@ -40,28 +42,42 @@ namespace Tests
             Window = Application.OpenForms.OfType<WebSocketServer.frmWebSocket>().Single();
         }
 
-        // The reply, or null when the server closes the connection instead.
+        public static string LoginMessage(string user, string password, string salesPerson, string mac)
+        {
+            return "USER:<NewDataSet><USER>" + user + "</USER><PWD>" + password + "</PWD><SALESPERSON>" + salesPerson
+                + "</SALESPERSON><APPNAME>SalesApp</APPNAME><MAC>" + mac + "</MAC></NewDataSet>";
+        }
+
+        // Logs the client in on mobile AA:01, the licence allowing one mobile for this call alone.
+        public static string LogIn(Client client, string user, string password, string salesPerson)
+        {
+            General.objSystemDef.NoOfRegMobileUsers = 1;
+            try
+            {
+                return client.Send(LoginMessage(user, password, salesPerson, "AA:01"));
+            }
+            finally
+            {
+                General.objSystemDef.NoOfRegMobileUsers = 0;
+            }
+        }
+
+        // The reply to the message on a connection that the admin has logged in on.
         public static string Send(string message)
         {
-            using (ClientWebSocket client = new ClientWebSocket())
+            using (Client client = new Client())
             {
-                client.ConnectAsync(new Uri("ws://127.0.0.1:" + Port), CancellationToken.None).Wait();
-                client.SendAsync(new ArraySegment<byte>(Encoding.UTF8.GetBytes(message)), WebSocketMessageType.Text, true, CancellationToken.None).Wait();
-                MemoryStream reply = new MemoryStream();
-                WebSocketReceiveResult result;
-                do
-                {
-                    byte[] buffer = new byte[65536];
-                    result = client.ReceiveAsync(new ArraySegment<byte>(buffer), CancellationToken.None).Result;
-                    reply.Write(buffer, 0, result.Count);
-                }
-                while (!result.EndOfMessage);
-                if (result.MessageType == WebSocketMessageType.Close)
-                {
-                    return null;
-                }
-                client.CloseAsync(WebSocketCloseStatus.NormalClosure, "", CancellationToken.None).Wait();
-                return Encoding.UTF8.GetString(reply.ToArray());
+                LogIn(client, "admin", "admin", "");
+                return client.Send(message);
+            }
+        }
+
+        // The replies to the messages, sent in turn on one connection that has not logged in.
+        public static string[] Exchange(params string[] messages)
+        {
+            using (Client client = new Client())
+            {
+                return messages.Select(client.Send).ToArray();
             }
         }
 
@@ -83,6 +99,51 @@ namespace Tests
                 Thread.Sleep(100);
             }
             return false;
+        }
+    }
+
+    // One connection to the server.
+    public sealed class Client : IDisposable
+    {
+        private readonly ClientWebSocket socket = new ClientWebSocket();
+
+        public Client()
+        {
+            socket.ConnectAsync(new Uri("ws://127.0.0.1:" + Server.Port), CancellationToken.None).Wait();
+        }
+
+        // The reply, or null when the server closes the connection instead or has closed it already.
+        public string Send(string message)
+        {
+            if (socket.State != WebSocketState.Open)
+            {
+                return null;
+            }
+            socket.SendAsync(new ArraySegment<byte>(Encoding.UTF8.GetBytes(message)), WebSocketMessageType.Text, true, CancellationToken.None).Wait();
+            MemoryStream reply = new MemoryStream();
+            WebSocketReceiveResult result;
+            do
+            {
+                byte[] buffer = new byte[65536];
+                Task<WebSocketReceiveResult> receive = socket.ReceiveAsync(new ArraySegment<byte>(buffer), CancellationToken.None);
+                if (!receive.Wait(TimeSpan.FromSeconds(30)))
+                {
+                    throw new TimeoutException("No reply to " + message);
+                }
+                result = receive.Result;
+                reply.Write(buffer, 0, result.Count);
+            }
+            while (!result.EndOfMessage);
+            return result.MessageType == WebSocketMessageType.Close ? null : Encoding.UTF8.GetString(reply.ToArray());
+        }
+
+        public void Dispose()
+        {
+            if (socket.State == WebSocketState.Open)
+            {
+                socket.CloseAsync(WebSocketCloseStatus.NormalClosure, "", CancellationToken.None).Wait(TimeSpan.FromSeconds(30));
+            }
+            socket.Dispose();
         }
     }
 }
