@@ -262,7 +262,7 @@ namespace WebSocketServer
             string password = "";
             string mac = "";
             string appname = "";
-            string invoicedate = "";
+            string schemeFlag = "";
             int userlimit;
             object mobileuser = 0;
             wsGeneralService objwsGeneralService = new wsGeneralService();
@@ -338,9 +338,9 @@ namespace WebSocketServer
                             DataSet dsMenu = new DataSet();
                             string xmlMenu = "";
                             userlimit = 50000;
-                            invoicedate = "O";
+                            schemeFlag = "O";
 
-                            xml = UserId + "  UserLimit: " + userlimit.ToString() + "  SchemeFlag:" + invoicedate + "  AppName :" + appname + "UseLocation:";
+                            xml = UserId + "  UserLimit: " + userlimit.ToString() + "  SchemeFlag:" + schemeFlag + "  AppName :" + appname + "UseLocation:";
                             //XML of Menu
                             dsMenu = objLogin.wsGetAppMenu(appname);
                             if (dsMenu != null && dsMenu.Tables.Count > 0)
@@ -920,7 +920,7 @@ namespace WebSocketServer
         {
             string locName = General.objSystemDef.IsAdmin ? "" : General.objSystemDef.UserLocationID;
 
-            string Convert;
+            string tranAlias;
             Char form_type;
             DataSet dsSeries;
 
@@ -935,28 +935,28 @@ namespace WebSocketServer
             else 
             {
                 //code to get SINV series
-                Convert = "SINV";
+                tranAlias = "SINV";
                 form_type = 'B';
-                dsSeries = objgetSeries.wsGetAllSeries(locName, Convert, form_type);
+                dsSeries = objgetSeries.wsGetAllSeries(locName, tranAlias, form_type);
 
                 //code to get RCPT series
-                Convert = "RCPT";
+                tranAlias = "RCPT";
                 DataSet dsSeries1 = new DataSet();
-                dsSeries1 = objgetSeries.wsGetAllSeries(locName, Convert, form_type);
+                dsSeries1 = objgetSeries.wsGetAllSeries(locName, tranAlias, form_type);
                 dsSeries.Merge(dsSeries1);
 
                 //code to get SORD series
-                Convert = "SORD";
+                tranAlias = "SORD";
                 form_type = 'O';
                 dsSeries1 = new DataSet();
-                dsSeries1 = objgetSeries.wsGetAllSeries(locName, Convert, form_type);
+                dsSeries1 = objgetSeries.wsGetAllSeries(locName, tranAlias, form_type);
                 dsSeries.Merge(dsSeries1);
 
                 //code to get SPSL series
-                Convert = "SPSL";
+                tranAlias = "SPSL";
                 form_type = 'B';
                 dsSeries1 = new DataSet();
-                dsSeries1 = objgetSeries.wsGetAllSeries(locName, Convert, form_type);
+                dsSeries1 = objgetSeries.wsGetAllSeries(locName, tranAlias, form_type);
                 dsSeries.Merge(dsSeries1);
             }
             
@@ -1154,7 +1154,7 @@ namespace WebSocketServer
         private static void GetPrint(string TranAlias,ref string xmlData,wsTran objwsTran ,Int64 FKID, Int64 FKSeriesID)
         {
             objwsTran.wsGetData(FKSeriesID, FKID);
-            wsGeneralService objwsTran_1 = new wsGeneralService();
+            wsGeneralService objGeneralService = new wsGeneralService();
             string Print_String;
             string reportName = "";
             string printerName = "";
@@ -1165,13 +1165,13 @@ namespace WebSocketServer
             string UDLocation = "";
             bool IsPackPrint = true;
 
-            reportName = objwsTran_1.wsSetPrintFormatFileName(TranAlias, FKSeriesID, ref isBarcodePrint, ref printerType, ref lengthPrintItem, ref ShowAddress, ref UDLocation, ref printerName, ref IsPackPrint);
+            reportName = objGeneralService.wsSetPrintFormatFileName(TranAlias, FKSeriesID, ref isBarcodePrint, ref printerType, ref lengthPrintItem, ref ShowAddress, ref UDLocation, ref printerName, ref IsPackPrint);
 
-            Report ico = new Report(TranAlias, reportName, UDLocation, false, isBarcodePrint, lengthPrintItem, ShowAddress);
-            ico.c1Report1.DataSource.ConnectionString = null;
-            if (!ico.c1Report1.Cancel)
+            Report objReport = new Report(TranAlias, reportName, UDLocation, false, isBarcodePrint, lengthPrintItem, ShowAddress);
+            objReport.c1Report1.DataSource.ConnectionString = null;
+            if (!objReport.c1Report1.Cancel)
             {
-                Print_String = BaseForms.PrintData.Print(ico, TranAlias, printerType, lengthPrintItem, true, objwsTran, true);
+                Print_String = BaseForms.PrintData.Print(objReport, TranAlias, printerType, lengthPrintItem, true, objwsTran, true);
 
                 if (Print_String != "")
                 {
@@ -1320,8 +1320,7 @@ namespace WebSocketServer
             DataRow[] filterRows = ds.Tables[0].Select("Name='Station' or Name='DueAmt' or Name='NetAmt' or Name='PKID'");
             string xmlData = ds.GetXml();
             columnNamesInDt = ",EntryNo,EntryDate,DueDate,NetAmt,NoofDays,OverdueDays,DueAmt,PDCAmt,Station,Party,";
-            string parameters = "06/24/2015 12:00:00 AM";
-            DateTime toDate = Convert.ToDateTime(parameters);
+            DateTime toDate = Convert.ToDateTime("06/24/2015 12:00:00 AM");
 
             DataTable dt1 = wsReceivable1.wsViewData(toDate, null, "L", columnNamesInDt, "Station,Party,EntryDate,FKSeriesID,PKID").Tables[0];
            
@@ -1695,7 +1694,7 @@ namespace WebSocketServer
             dsSend.Tables.Add(dtTransactionNew);
             dsSend.Tables.Add(dtDetailNew);
             
-            Int32 dr1 = ((SwilDataControls.SwilDataSet)objwninvoice.dsInvoice).Tables["Detail"].Rows.Count;
+            Int32 detailCount = ((SwilDataControls.SwilDataSet)objwninvoice.dsInvoice).Tables["Detail"].Rows.Count;
             foreach (DataRow dr in ((SwilDataControls.SwilDataSet)objwninvoice.dsInvoice).Tables["Transaction"].Rows)
             {
                 DataRow drT = dtTransactionNew.NewRow();
@@ -1707,7 +1706,7 @@ namespace WebSocketServer
                 drT["EntryDate"] = dr["EntryDate"];
                 dtTransactionNew.Rows.Add(drT);
             }            
-            if ((objwninvoice.dsInvoice != null) && (dr1 > 0))
+            if ((objwninvoice.dsInvoice != null) && (detailCount > 0))
             {
                 foreach (DataRow dr in ((SwilDataControls.SwilDataSet)objwninvoice.dsInvoice).Tables["Detail"].Rows)
                 {
