@@ -387,21 +387,21 @@ namespace WebSocketServer
         public string GetProductCount(string message)
         {
             int recordCount = 0;
-            dsProductList objdsProd_1 = new dsProductList();
+            dsProductList objdsProd = new dsProductList();
             string[] paraName = { "Prefix", "RecordCount", "FKUserID"};
             object[] paraValue = { "",0, UserId };
-            GlobalConnection.GetDataSet(objdsProd_1, "uspProductGetAll", paraName, paraValue, ConnectionString);
-            recordCount = objdsProd_1.Tables[0].Rows.Count;
+            GlobalConnection.GetDataSet(objdsProd, "uspProductGetAll", paraName, paraValue, ConnectionString);
+            recordCount = objdsProd.Tables[0].Rows.Count;
             return "<ProdCount>" + recordCount.ToString() + "</ProdCount>";            
         }
         public string GetCustomerCount(string message)
         {
             int recordCount = 0;
-            dsCustVend objdscust_1 = new dsCustVend('c');
-            string[] paraName_1 = { "Prefix" , "RecordCount", "FKUserID", "FKReferByID" };
-            object[] paraValue_1 = { "", 0, UserId, FKReferByID };
-            GlobalConnection.GetDataSet(objdscust_1, "uspCustomerGetAll", paraName_1, paraValue_1, ConnectionString);
-            recordCount = objdscust_1.Tables[0].Rows.Count;
+            dsCustVend objdsCust = new dsCustVend('c');
+            string[] paraName = { "Prefix" , "RecordCount", "FKUserID", "FKReferByID" };
+            object[] paraValue = { "", 0, UserId, FKReferByID };
+            GlobalConnection.GetDataSet(objdsCust, "uspCustomerGetAll", paraName, paraValue, ConnectionString);
+            recordCount = objdsCust.Tables[0].Rows.Count;
             return "<CustCount>" + recordCount.ToString() + "</CustCount>";
         }
 
@@ -440,12 +440,12 @@ namespace WebSocketServer
                 }
             }
 
-            dsProductMaster objdsProd_1 = new dsProductMaster();
+            dsProductMaster objdsProd = new dsProductMaster();
 
-            string[] paraName_1 = { "Prefix", "RecordCount", "FKUserID", "PKID" };
-            object[] paraValue_1 = { "", NoOfRecords, UserId, productCode};
-            GlobalConnection.GetDataSet(objdsProd_1, "uspProductGetAll", paraName_1, paraValue_1, ConnectionString);
-            int recordCount = objdsProd_1.Tables[0].Rows.Count;
+            string[] paraName = { "Prefix", "RecordCount", "FKUserID", "PKID" };
+            object[] paraValue = { "", NoOfRecords, UserId, productCode};
+            GlobalConnection.GetDataSet(objdsProd, "uspProductGetAll", paraName, paraValue, ConnectionString);
+            int recordCount = objdsProd.Tables[0].Rows.Count;
 
             if (recordCount == 0)
             {
@@ -455,35 +455,35 @@ namespace WebSocketServer
             }
             else
             {
-                LastProductCode = objdsProd_1.Tables[0].Rows[recordCount - 1]["PKID"].ToString();
+                LastProductCode = objdsProd.Tables[0].Rows[recordCount - 1]["PKID"].ToString();
             }
 
 
             DataSet dsProdLoad = new DataSet();
 
-            DataTable dt1_prod1 = new DataTable("Product");
+            DataTable dtProduct = new DataTable("Product");
 
-            dt1_prod1.Columns.Add("PDCODE", typeof(String));
-            dt1_prod1.Columns.Add("PDNAME", typeof(String));
-            dt1_prod1.Columns.Add("PDPACKING", typeof(String));
-            dt1_prod1.Columns.Add("MRP", typeof(Decimal));
-            dt1_prod1.Columns.Add("SALERATE", typeof(Decimal));
-            dt1_prod1.Columns.Add("PDCURQTY", typeof(Decimal));
-            dt1_prod1.Columns.Add("SELLLOOSE", typeof(bool));
-            dt1_prod1.Columns.Add("UNIT2", typeof(String));
-            dt1_prod1.Columns.Add("BARCODE", typeof(long));
-            dt1_prod1.Columns.Add("PRODALIAS", typeof(String));
-            dt1_prod1.Columns.Add("MRPSALERATEUNIT", typeof(String));
-            dt1_prod1.Columns.Add("PRODCONV1", typeof(Decimal));
+            dtProduct.Columns.Add("PDCODE", typeof(String));
+            dtProduct.Columns.Add("PDNAME", typeof(String));
+            dtProduct.Columns.Add("PDPACKING", typeof(String));
+            dtProduct.Columns.Add("MRP", typeof(Decimal));
+            dtProduct.Columns.Add("SALERATE", typeof(Decimal));
+            dtProduct.Columns.Add("PDCURQTY", typeof(Decimal));
+            dtProduct.Columns.Add("SELLLOOSE", typeof(bool));
+            dtProduct.Columns.Add("UNIT2", typeof(String));
+            dtProduct.Columns.Add("BARCODE", typeof(long));
+            dtProduct.Columns.Add("PRODALIAS", typeof(String));
+            dtProduct.Columns.Add("MRPSALERATEUNIT", typeof(String));
+            dtProduct.Columns.Add("PRODCONV1", typeof(Decimal));
 
-            dsProdLoad.Tables.Add(dt1_prod1);
+            dsProdLoad.Tables.Add(dtProduct);
 
             if (recordCount > 0)
             {
                 DataRow dr_prod;
-                foreach (DataRow dr in objdsProd_1.Product.Rows)
+                foreach (DataRow dr in objdsProd.Product.Rows)
                 {
-                    dr_prod = dt1_prod1.NewRow();
+                    dr_prod = dtProduct.NewRow();
                     dr_prod["PDCODE"] = dr["PKID"];
                     dr_prod["PDNAME"] = dr["NameToDisplay"];
                     dr_prod["PDPACKING"] = dr["Unit1"];
@@ -497,7 +497,7 @@ namespace WebSocketServer
                     dr_prod["MRPSALERATEUNIT"] = dr["MRPSaleRateUnit"];
                     dr_prod["PRODCONV1"] = dr["ProdConv1"];
 
-                    dt1_prod1.Rows.Add(dr_prod);
+                    dtProduct.Rows.Add(dr_prod);
                 }
             }
             if (recordCount != 0)
@@ -565,12 +565,12 @@ namespace WebSocketServer
             }
             
 
-            dsCustVend objdsCust_1 = new dsCustVend('c');
+            dsCustVend objdsCust = new dsCustVend('c');
 
-            string[] paraName_1 = { "Prefix", "RecordCount", "FKUserID" , "PKID","FKReferByID"};
-            object[] paraValue_1 = { prefix, noOfRecords, UserId, customerCode, FKReferByID };
-            GlobalConnection.GetDataSet(objdsCust_1, "uspCustomerGetAll", paraName_1, paraValue_1, ConnectionString);
-            int recordCount = objdsCust_1.Tables[0].Rows.Count;
+            string[] paraName = { "Prefix", "RecordCount", "FKUserID" , "PKID","FKReferByID"};
+            object[] paraValue = { prefix, noOfRecords, UserId, customerCode, FKReferByID };
+            GlobalConnection.GetDataSet(objdsCust, "uspCustomerGetAll", paraName, paraValue, ConnectionString);
+            int recordCount = objdsCust.Tables[0].Rows.Count;
 
             if (recordCount == 0)
             {
@@ -580,7 +580,7 @@ namespace WebSocketServer
             }
             else
             {
-                LastCustomerCode = objdsCust_1.Tables[0].Rows[recordCount - 1]["PKID"].ToString();
+                LastCustomerCode = objdsCust.Tables[0].Rows[recordCount - 1]["PKID"].ToString();
             }
 
             DataSet dsLoad = new DataSet();
@@ -606,11 +606,11 @@ namespace WebSocketServer
             dt1.Columns.Add("CUDISCDATE", typeof(String));
             dsLoad.Tables.Add(dt1);
 
-            recordCount = objdsCust_1.Tables[0].Rows.Count;
-            if (objdsCust_1 != null && recordCount > 0)
+            recordCount = objdsCust.Tables[0].Rows.Count;
+            if (objdsCust != null && recordCount > 0)
             {
                 DataRow dr_Cust;
-                foreach (DataRow dr in objdsCust_1.Transaction.Rows)
+                foreach (DataRow dr in objdsCust.Transaction.Rows)
                 {
                     if (!SwilConvert.ToBoolean(dr["IsDefaulter"]))
                     {
@@ -663,33 +663,33 @@ namespace WebSocketServer
         }
         public string GetReferByXML(string message)
         {
-            dsReferBy objdsReferBy_1 = new dsReferBy();
-            string[] paraName_1 = { "ReferByFor" };
-            object[] paraValue_1 = { "C" };
-            GlobalConnection.GetDataSet(objdsReferBy_1, "uspReferByGetAll", paraName_1, paraValue_1, ConnectionString);
+            dsReferBy objdsReferBy = new dsReferBy();
+            string[] paraName = { "ReferByFor" };
+            object[] paraValue = { "C" };
+            GlobalConnection.GetDataSet(objdsReferBy, "uspReferByGetAll", paraName, paraValue, ConnectionString);
 
             DataSet dsLoad = new DataSet();
-            DataTable dt1_ReferBy = new DataTable("ReferByMaster");
+            DataTable dtReferBy = new DataTable("ReferByMaster");
 
-            dt1_ReferBy.Columns.Add("PKID", typeof(String));
-            dt1_ReferBy.Columns.Add("ReferBy", typeof(String));
-            dt1_ReferBy.Columns.Add("Alias", typeof(String));
+            dtReferBy.Columns.Add("PKID", typeof(String));
+            dtReferBy.Columns.Add("ReferBy", typeof(String));
+            dtReferBy.Columns.Add("Alias", typeof(String));
 
-            dsLoad.Tables.Add(dt1_ReferBy);
+            dsLoad.Tables.Add(dtReferBy);
 
-            if (objdsReferBy_1 != null && objdsReferBy_1.Tables.Count > 0 && objdsReferBy_1.Tables[0].Rows.Count > 0)
+            if (objdsReferBy != null && objdsReferBy.Tables.Count > 0 && objdsReferBy.Tables[0].Rows.Count > 0)
             {
                 DataRow dr_ReferBy;
-                foreach (DataRow dr in objdsReferBy_1.Transaction.Rows)
+                foreach (DataRow dr in objdsReferBy.Transaction.Rows)
                 {
                     if (SwilConvert.ToString(dr["Status"]) == "C")
                     {
-                        dr_ReferBy = dt1_ReferBy.NewRow();
+                        dr_ReferBy = dtReferBy.NewRow();
                         dr_ReferBy["PKID"] = dr["PKID"];
                         dr_ReferBy["ReferBy"] = dr["ReferBy"];
                         dr_ReferBy["Alias"] = dr["Alias"];
 
-                        dt1_ReferBy.Rows.Add(dr_ReferBy);
+                        dtReferBy.Rows.Add(dr_ReferBy);
                     }
                 }
             }
@@ -741,34 +741,34 @@ namespace WebSocketServer
             }
 
             dsProduct dsprod = new dsProduct();
-            string[] ParaName_1 = { "Barcode", "FKLocationID", "FKProdID", "FKLotID", "ZeroQty", "InvoiceDate","NameToDisplay" , "ProdCatgFilter", "TranLocationID", "ItemByBarcode", "TranAlias", "InclDiscItem", "ShowDiscItem", "FKVendorID", "ProdVendorWise"};
-            object[] ParaValue_1 = { barcode, locationID, 0, 0, false, DateTime.Now.Date,"","", 0, false, "SINV",false,false,0,false };
-            GlobalConnection.GetDataSet(dsprod, "uspGetProductByBarcode", ParaName_1, ParaValue_1, ConnectionString);
+            string[] paraName = { "Barcode", "FKLocationID", "FKProdID", "FKLotID", "ZeroQty", "InvoiceDate","NameToDisplay" , "ProdCatgFilter", "TranLocationID", "ItemByBarcode", "TranAlias", "InclDiscItem", "ShowDiscItem", "FKVendorID", "ProdVendorWise"};
+            object[] paraValue = { barcode, locationID, 0, 0, false, DateTime.Now.Date,"","", 0, false, "SINV",false,false,0,false };
+            GlobalConnection.GetDataSet(dsprod, "uspGetProductByBarcode", paraName, paraValue, ConnectionString);
 
             DataSet dsProdLoad = new DataSet();
 
-            DataTable dt1_prod1 = new DataTable("Product");
+            DataTable dtProduct = new DataTable("Product");
 
-            dt1_prod1.Columns.Add("PDCODE", typeof(String));
-            dt1_prod1.Columns.Add("PDNAME", typeof(String));
-            dt1_prod1.Columns.Add("PDPACKING", typeof(String));
-            dt1_prod1.Columns.Add("MRP", typeof(Decimal));
-            dt1_prod1.Columns.Add("SALERATE", typeof(Decimal));
-            dt1_prod1.Columns.Add("PDCURQTY", typeof(Decimal));
-            dt1_prod1.Columns.Add("SELLLOOSE", typeof(bool));
-            dt1_prod1.Columns.Add("UNIT2", typeof(String));
-            dt1_prod1.Columns.Add("BARCODE", typeof(long));
-            dt1_prod1.Columns.Add("PRODALIAS", typeof(String));
-            dt1_prod1.Columns.Add("MRPSALERATEUNIT", typeof(String));
-            dt1_prod1.Columns.Add("PRODCONV1", typeof(Decimal));
-            dt1_prod1.Columns.Add("FKLOTID", typeof(long));
+            dtProduct.Columns.Add("PDCODE", typeof(String));
+            dtProduct.Columns.Add("PDNAME", typeof(String));
+            dtProduct.Columns.Add("PDPACKING", typeof(String));
+            dtProduct.Columns.Add("MRP", typeof(Decimal));
+            dtProduct.Columns.Add("SALERATE", typeof(Decimal));
+            dtProduct.Columns.Add("PDCURQTY", typeof(Decimal));
+            dtProduct.Columns.Add("SELLLOOSE", typeof(bool));
+            dtProduct.Columns.Add("UNIT2", typeof(String));
+            dtProduct.Columns.Add("BARCODE", typeof(long));
+            dtProduct.Columns.Add("PRODALIAS", typeof(String));
+            dtProduct.Columns.Add("MRPSALERATEUNIT", typeof(String));
+            dtProduct.Columns.Add("PRODCONV1", typeof(Decimal));
+            dtProduct.Columns.Add("FKLOTID", typeof(long));
 
-            dsProdLoad.Tables.Add(dt1_prod1);
+            dsProdLoad.Tables.Add(dtProduct);
 
             if (((SwilDataTable)dsprod.Product).Count > 0)
             {
                 drProduct dr = dsprod.Product[0];
-                DataRow dr_prod = dt1_prod1.NewRow();
+                DataRow dr_prod = dtProduct.NewRow();
                 dr_prod["PDCODE"] = dr.PKID;
                 dr_prod["PDNAME"] = dr.NameToDisplay;
                 dr_prod["PDPACKING"] = dr.Unit1;
@@ -795,7 +795,7 @@ namespace WebSocketServer
                 {
                     dr_prod["FKLOTID"] = 0;
                 }
-                dt1_prod1.Rows.Add(dr_prod);
+                dtProduct.Rows.Add(dr_prod);
 
                 xmlData = dsProdLoad.GetXml();
             }
@@ -1033,9 +1033,9 @@ namespace WebSocketServer
             object[] objParaValue = new object[] { productID, locationID, 0, entryDate};
             DataTable dtcurstock = GlobalConnection.GetDataTable(strSPName, strParaName, objParaValue, ConnectionString);
 
-            string[] ParaName_1 = { "FKProdID", "Batch", "Color", "MRP"};
-            object[] ParaValue_1 = { productID, "" , "", 0};
-            DataTable dtLot = GlobalConnection.GetDataTable("uspBatchLastLotDtlGet", ParaName_1, ParaValue_1, ConnectionString);
+            string[] lotParaName = { "FKProdID", "Batch", "Color", "MRP"};
+            object[] lotParaValue = { productID, "" , "", 0};
+            DataTable dtLot = GlobalConnection.GetDataTable("uspBatchLastLotDtlGet", lotParaName, lotParaValue, ConnectionString);
 
             string lotScheme = "";
 
@@ -1293,9 +1293,9 @@ namespace WebSocketServer
         {
             string columnNamesInDt = "";
 
-            wsReceivable wsReceivable1 = new wsReceivable();
+            wsReceivable objReceivable = new wsReceivable();
             List<General.ColumnStr> ColumnNames;
-            ColumnNames = wsReceivable1.GetColumnList("L");
+            ColumnNames = objReceivable.GetColumnList("L");
             DataTable dt = new DataTable();
             
             dt.Clear();
@@ -1322,7 +1322,7 @@ namespace WebSocketServer
             columnNamesInDt = ",EntryNo,EntryDate,DueDate,NetAmt,NoofDays,OverdueDays,DueAmt,PDCAmt,Station,Party,";
             DateTime toDate = Convert.ToDateTime("06/24/2015 12:00:00 AM");
 
-            DataTable dt1 = wsReceivable1.wsViewData(toDate, null, "L", columnNamesInDt, "Station,Party,EntryDate,FKSeriesID,PKID").Tables[0];
+            DataTable dt1 = objReceivable.wsViewData(toDate, null, "L", columnNamesInDt, "Station,Party,EntryDate,FKSeriesID,PKID").Tables[0];
            
             DataTable dt2 = GetGroupBy(dt1, "Station,DueAmt,NetAmt", "Station", "Sum");
 
@@ -1431,17 +1431,17 @@ namespace WebSocketServer
                     }
                 }
             }
-            wsTran wsTranII = new wsTran("SINV");
-            DataSet dsII = wsTranII.wsGetInvoicesForHomeDelivery(SalesPerson) ;
+            wsTran objTran = new wsTran("SINV");
+            DataSet dsInvoices = objTran.wsGetInvoicesForHomeDelivery(SalesPerson) ;
 
-            dsII.Tables[0].TableName = "InvoiceDtl";
-            dsII.Tables[1].TableName = "Product";
+            dsInvoices.Tables[0].TableName = "InvoiceDtl";
+            dsInvoices.Tables[1].TableName = "Product";
 
             var settings = new JsonSerializerSettings();
             settings.Converters.Add(new CustomDatasetConvertor() { });
             settings.Formatting = Newtonsoft.Json.Formatting.Indented;
 
-            var xmlData = JsonConvert.SerializeObject(dsII, settings);
+            var xmlData = JsonConvert.SerializeObject(dsInvoices, settings);
             return xmlData;
         }
         public string InvoiceSave(string message)
@@ -1457,7 +1457,7 @@ namespace WebSocketServer
             string InvNumber = "";
             string RecName = "";
             string RecAmt = "";
-            wsTran WsTranII = new wsTran("SINV");
+            wsTran objTran = new wsTran("SINV");
             if (message.Contains('<'))
             {
                 reqString = message.Substring(message.IndexOf('<'));
@@ -1503,13 +1503,13 @@ namespace WebSocketServer
                 }
             }
             long UserID = UserId;
-            wsGeneralService obj_WsIn = new wsGeneralService();
+            wsGeneralService objGeneralService = new wsGeneralService();
             Int16 tran = Convert.ToInt16(SystemClass.General.Transactions.ImageFile);
             Remarks = Remarks + "RecName:" + RecName +"RecAmt:"+RecAmt;
             InvNumber = InvNumber.Substring(Series.Length);
             DataSet dsI = new DataSet();
            
-            dsI = obj_WsIn.wsGetImageList(Convert.ToInt64(FKSeriesID), Convert.ToInt64(pkInvID));
+            dsI = objGeneralService.wsGetImageList(Convert.ToInt64(FKSeriesID), Convert.ToInt64(pkInvID));
              int RowI = dsI.Tables[0].Rows.Count;
             
             dsI.Tables["ImageDtl"].Rows.Add();
@@ -1518,14 +1518,14 @@ namespace WebSocketServer
             dsI.Tables[0].Rows[RowI]["SrNo"] = RowI+1;
             dsI.Tables[0].Rows[RowI]["Image"] = Image;
             dsI.Tables[0].Rows[RowI]["ModeForm"] = 1;
-            issave = WsTranII.wsSalesInvHomeDelivery(Convert.ToInt64(FKSeriesID), UserID, tran, Remarks, 'E', dsI.Tables[0], Convert.ToInt64(pkInvID),Series,InvNumber, CstmName);
+            issave = objTran.wsSalesInvHomeDelivery(Convert.ToInt64(FKSeriesID), UserID, tran, Remarks, 'E', dsI.Tables[0], Convert.ToInt64(pkInvID),Series,InvNumber, CstmName);
             return "PkInvID:"+ pkInvID + ",IsSave:" + issave;
         } 
         public string GetOrderDetail(string message)
         {
             string Customer = "";
             DataSet dsOrderDetail = new DataSet();
-            wsSalesInvoice objinvBL1_SalesInvoice = new wsSalesInvoice();
+            wsSalesInvoice objSalesInvoice = new wsSalesInvoice();
             if (message.Contains('<'))
             {
                 XmlTextReader xmlreader1 = new XmlTextReader(new StringReader(message.Substring(message.IndexOf('<'))));
@@ -1538,7 +1538,7 @@ namespace WebSocketServer
                 } 
             }
 
-            dsOrderDetail = objinvBL1_SalesInvoice.wsSalesOrdNoGet(SwilConvert.ToInt64(Customer), 'B', DateTime.Now.Date);
+            dsOrderDetail = objSalesInvoice.wsSalesOrdNoGet(SwilConvert.ToInt64(Customer), 'B', DateTime.Now.Date);
 
             return dsOrderDetail.GetXml();
         }
@@ -1557,7 +1557,7 @@ namespace WebSocketServer
             string invDate="";
             string strFilterOrder = "";
 
-            wsSalesInvoice objinvBL1_SalesInvoice = new wsSalesInvoice();
+            wsSalesInvoice objSalesInvoice = new wsSalesInvoice();
 
             if (message.Contains('<'))
             {
@@ -1599,7 +1599,7 @@ namespace WebSocketServer
             }
 
             string errorMsg = "";
-            objinvBL1_SalesInvoice.wsConvertSalesOrdToInv(StrFilterOrd, SwilConvert.ToInt64(fkSeriesID), SwilConvert.ToDateTime(invDate), SwilConvert.ToInt64(CustomerId), SwilConvert.ToBoolean(AllowNearExpired), (long)SwilConvert.ToInt16(NoOfProd), "Distribution Invoice", "", "", "", "", "", SwilConvert.ToBoolean(sepInv), SwilConvert.ToBoolean(UserOrdDisc), false, false, ref errorMsg, false, true, false, ref strFilterOrder, true, 0, 0);
+            objSalesInvoice.wsConvertSalesOrdToInv(StrFilterOrd, SwilConvert.ToInt64(fkSeriesID), SwilConvert.ToDateTime(invDate), SwilConvert.ToInt64(CustomerId), SwilConvert.ToBoolean(AllowNearExpired), (long)SwilConvert.ToInt16(NoOfProd), "Distribution Invoice", "", "", "", "", "", SwilConvert.ToBoolean(sepInv), SwilConvert.ToBoolean(UserOrdDisc), false, false, ref errorMsg, false, true, false, ref strFilterOrder, true, 0, 0);
 
             if (!string.IsNullOrEmpty(errorMsg))
             {
