@@ -148,10 +148,10 @@ namespace WebSocketServer
                                     xmlData = GetInvoiceList(message);
                                     break;
                                 case "INVOICESAVE":
-                                    xmlData = Convert.ToString(session.InvoiceSave(message));
+                                    xmlData = session.InvoiceSave(message);
                                     break;
                                 case "ORDERDETAIL":
-                                    xmlData = Convert.ToString(GetOrderDetail(message));
+                                    xmlData = GetOrderDetail(message);
                                     break;
                                 case "CONVERTORDTOINV":
                                     xmlData = Convert.ToString(ConvertOrdToInv(message));
@@ -265,7 +265,6 @@ namespace WebSocketServer
             string schemeFlag = "";
             int userlimit;
             object mobileuser = 0;
-            wsGeneralService objwsGeneralService = new wsGeneralService();
             wsLogin objLogin = new wsLogin();
 
             if (message.Contains('<'))
@@ -301,8 +300,6 @@ namespace WebSocketServer
 
             }
 
-            string[] ParaName_1 = { };
-            object[] ParaValue_1 = { };
        
             objfrmwebsocket.txtWebsocketMsgLog.AppendText(userName + " ****" + "\r\n");
             objfrmwebsocket.txtWebsocketMsgLog.ScrollToCaret();
@@ -335,7 +332,7 @@ namespace WebSocketServer
                         }
                         else
                         {
-                            DataSet dsMenu = new DataSet();
+                            DataSet dsMenu;
                             string xmlMenu = "";
                             userlimit = 50000;
                             schemeFlag = "O";
@@ -765,7 +762,7 @@ namespace WebSocketServer
 
             dsProdLoad.Tables.Add(dtProduct);
 
-            if (((SwilDataTable)dsprod.Product).Count > 0)
+            if (dsprod.Product.Count > 0)
             {
                 drProduct dr = dsprod.Product[0];
                 DataRow dr_prod = dtProduct.NewRow();
@@ -781,7 +778,7 @@ namespace WebSocketServer
                 dr_prod["BARCODE"] = dr.Barcode;
                 dr_prod["MRPSALERATEUNIT"] = dr.MRPSaleRateUnit;
                 dr_prod["PRODCONV1"] = dr.ProdConv1;
-                if (((SwilDataTable)dsprod.Lot).Count > 0)
+                if (dsprod.Lot.Count > 0)
                 {
                     drLot drl = dsprod.Lot[0];
                     dr_prod["MRP"] = drl.MRP;                    
@@ -941,21 +938,18 @@ namespace WebSocketServer
 
                 //code to get RCPT series
                 tranAlias = "RCPT";
-                DataSet dsSeries1 = new DataSet();
-                dsSeries1 = objgetSeries.wsGetAllSeries(locName, tranAlias, form_type);
+                DataSet dsSeries1 = objgetSeries.wsGetAllSeries(locName, tranAlias, form_type);
                 dsSeries.Merge(dsSeries1);
 
                 //code to get SORD series
                 tranAlias = "SORD";
                 form_type = 'O';
-                dsSeries1 = new DataSet();
                 dsSeries1 = objgetSeries.wsGetAllSeries(locName, tranAlias, form_type);
                 dsSeries.Merge(dsSeries1);
 
                 //code to get SPSL series
                 tranAlias = "SPSL";
                 form_type = 'B';
-                dsSeries1 = new DataSet();
                 dsSeries1 = objgetSeries.wsGetAllSeries(locName, tranAlias, form_type);
                 dsSeries.Merge(dsSeries1);
             }
@@ -994,7 +988,6 @@ namespace WebSocketServer
             string reqString = "";
             string seriesid = "";
             Int64 locationID = 0;
-            dsProductList objdsProd = new dsProductList();
 
             if (message.Contains('<'))
                 reqString = message.Substring(message.IndexOf('<'));
@@ -1203,7 +1196,7 @@ namespace WebSocketServer
 
             if (message.Length > (message.IndexOf(':') + 1))
             {
-                PartyID = SwilConvert.ToInt64(message.Substring(message.IndexOf(':') + 1).Trim().ToString());
+                PartyID = SwilConvert.ToInt64(message.Substring(message.IndexOf(':') + 1).Trim());
                 PostingID = SwilConvert.ToInt64(objCust.wsGetSingleCustomer(PartyID).Tables[0].Rows[0]["FKPostingID"]);
 
                 dsAllDetail = objRcptBL.wsGetInvoiceListDtl(PostingID, 0, 0, true, false, PartyID, "RCPT", 'B', 0, false, DateTime.Now.Date, 0);
@@ -1438,7 +1431,7 @@ namespace WebSocketServer
             dsInvoices.Tables[1].TableName = "Product";
 
             var settings = new JsonSerializerSettings();
-            settings.Converters.Add(new CustomDatasetConvertor() { });
+            settings.Converters.Add(new CustomDatasetConvertor());
             settings.Formatting = Newtonsoft.Json.Formatting.Indented;
 
             var xmlData = JsonConvert.SerializeObject(dsInvoices, settings);
@@ -1473,7 +1466,7 @@ namespace WebSocketServer
                             CstmName = reader.ReadString();
                             break;
                         case "Amount":
-                            string Amountvalue = reader.ReadString();
+                            reader.ReadString();
                             break;
                         case "RecAmt":
                             RecAmt = reader.ReadString();
@@ -1502,14 +1495,11 @@ namespace WebSocketServer
                     }
                 }
             }
-            long UserID = UserId;
             wsGeneralService objGeneralService = new wsGeneralService();
             Int16 tran = Convert.ToInt16(SystemClass.General.Transactions.ImageFile);
             Remarks = Remarks + "RecName:" + RecName +"RecAmt:"+RecAmt;
             InvNumber = InvNumber.Substring(Series.Length);
-            DataSet dsI = new DataSet();
-           
-            dsI = objGeneralService.wsGetImageList(Convert.ToInt64(FKSeriesID), Convert.ToInt64(pkInvID));
+            DataSet dsI = objGeneralService.wsGetImageList(Convert.ToInt64(FKSeriesID), Convert.ToInt64(pkInvID));
              int RowI = dsI.Tables[0].Rows.Count;
             
             dsI.Tables["ImageDtl"].Rows.Add();
@@ -1518,13 +1508,13 @@ namespace WebSocketServer
             dsI.Tables[0].Rows[RowI]["SrNo"] = RowI+1;
             dsI.Tables[0].Rows[RowI]["Image"] = Image;
             dsI.Tables[0].Rows[RowI]["ModeForm"] = 1;
-            issave = objTran.wsSalesInvHomeDelivery(Convert.ToInt64(FKSeriesID), UserID, tran, Remarks, 'E', dsI.Tables[0], Convert.ToInt64(pkInvID),Series,InvNumber, CstmName);
+            issave = objTran.wsSalesInvHomeDelivery(Convert.ToInt64(FKSeriesID), UserId, tran, Remarks, 'E', dsI.Tables[0], Convert.ToInt64(pkInvID),Series,InvNumber, CstmName);
             return "PkInvID:"+ pkInvID + ",IsSave:" + issave;
         } 
         public string GetOrderDetail(string message)
         {
             string Customer = "";
-            DataSet dsOrderDetail = new DataSet();
+            DataSet dsOrderDetail;
             wsSalesInvoice objSalesInvoice = new wsSalesInvoice();
             if (message.Contains('<'))
             {
@@ -1599,7 +1589,7 @@ namespace WebSocketServer
             }
 
             string errorMsg = "";
-            objSalesInvoice.wsConvertSalesOrdToInv(StrFilterOrd, SwilConvert.ToInt64(fkSeriesID), SwilConvert.ToDateTime(invDate), SwilConvert.ToInt64(CustomerId), SwilConvert.ToBoolean(AllowNearExpired), (long)SwilConvert.ToInt16(NoOfProd), "Distribution Invoice", "", "", "", "", "", SwilConvert.ToBoolean(sepInv), SwilConvert.ToBoolean(UserOrdDisc), false, false, ref errorMsg, false, true, false, ref strFilterOrder, true, 0, 0);
+            objSalesInvoice.wsConvertSalesOrdToInv(StrFilterOrd, SwilConvert.ToInt64(fkSeriesID), SwilConvert.ToDateTime(invDate), SwilConvert.ToInt64(CustomerId), SwilConvert.ToBoolean(AllowNearExpired), SwilConvert.ToInt16(NoOfProd), "Distribution Invoice", "", "", "", "", "", SwilConvert.ToBoolean(sepInv), SwilConvert.ToBoolean(UserOrdDisc), false, false, ref errorMsg, false, true, false, ref strFilterOrder, true, 0, 0);
 
             if (!string.IsNullOrEmpty(errorMsg))
             {
@@ -1623,7 +1613,6 @@ namespace WebSocketServer
             wsReports objgetSeries = new wsReports();
 
             DataSet dsSend = new DataSet();
-            dsMessage dsMessage = new dsMessage();
             
 
             if (message.Contains('<'))
@@ -1658,7 +1647,7 @@ namespace WebSocketServer
             DataSet dsgetSeries = objgetSeries.wsGetAllSeries(locName, TranAlias, 'B');
             foreach (DataRow row in dsgetSeries.Tables[0].Rows)
             {
-                if (row["Series"].Equals(Series) == true)
+                if (row["Series"].Equals(Series))
                 {
                     FKSeriesId = SwilConvert.ToInt64(row["PKSeriesID"]);
                 }
@@ -1694,8 +1683,8 @@ namespace WebSocketServer
             dsSend.Tables.Add(dtTransactionNew);
             dsSend.Tables.Add(dtDetailNew);
             
-            Int32 detailCount = ((SwilDataControls.SwilDataSet)objwninvoice.dsInvoice).Tables["Detail"].Rows.Count;
-            foreach (DataRow dr in ((SwilDataControls.SwilDataSet)objwninvoice.dsInvoice).Tables["Transaction"].Rows)
+            Int32 detailCount = objwninvoice.dsInvoice.Tables["Detail"].Rows.Count;
+            foreach (DataRow dr in objwninvoice.dsInvoice.Tables["Transaction"].Rows)
             {
                 DataRow drT = dtTransactionNew.NewRow();
                 drT["LRNo"] = dr["LRNo"];
@@ -1708,7 +1697,7 @@ namespace WebSocketServer
             }            
             if ((objwninvoice.dsInvoice != null) && (detailCount > 0))
             {
-                foreach (DataRow dr in ((SwilDataControls.SwilDataSet)objwninvoice.dsInvoice).Tables["Detail"].Rows)
+                foreach (DataRow dr in objwninvoice.dsInvoice.Tables["Detail"].Rows)
                 {
                     DataRow drD = dtDetailNew.NewRow();
                     drD["Product"] = dr["NameToDisplay"];
@@ -1799,7 +1788,7 @@ namespace WebSocketServer
                             {
                                 objSt.wsGetData(station);
 
-                                if (((SwilDataControls.SwilDataTable)objSt.dsStationList.Station_Mas).Count > 0)
+                                if (objSt.dsStationList.Station_Mas.Count > 0)
                                 {
                                     drParty.FKStationID = objSt.dsStationList.Station_Mas[0].PKID;
                                 }
