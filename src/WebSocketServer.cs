@@ -524,7 +524,7 @@ namespace WebSocketServer
         /// <returns></returns>
         public string GetCustomerXML(string message)
         {
-            int noOfRecords = 1000;   
+            int noOfRecords = NoOfRecords;
             string xmlData = "";
             string customerCode = "";
             string prefix = "";
