@@ -1,5 +1,4 @@
 using System;
-using System.Windows.Forms;
 using System.Collections.Generic;
 using Fleck;
 using System.Data;
@@ -13,7 +12,6 @@ using GeneralClass;
 using SystemClass;
 using SwilDataControls.DataSets;
 using BaseForms;
-using SwilDataControls;
 using Newtonsoft.Json;
 
 namespace WebSocketServer
